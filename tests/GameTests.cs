@@ -1,0 +1,234 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+// Each test plays through the example's scenes and commands, in a folder of its own.
+public class GameTests
+{
+    private readonly string folder = Directory.CreateTempSubdirectory().FullName;
+    private readonly StringWriter output = new StringWriter();
+
+    public GameTests()
+    {
+        Console.SetOut(output);
+        Program.Start(folder);
+    }
+
+    private static void Do(params string[] commands)
+    {
+        foreach (string command in commands)
+            Program.Command(command);
+    }
+
+    private static GameObject Find(string name) => Engine.objects.Find(o => o.name == name);
+    private static string Text(string name) => Find(name).GetComponent<Text>().text;
+    private static string Scene() => SceneManager.GetActiveScene().name;
+
+    private static GameObject[] Columns() => Engine.objects.Where(o => o.name == "column(Clone)").ToArray();
+
+    private static void Die()
+    {
+        for (int i = 0; i < 1000 && !Find("Restart").activeSelf; i++)
+            Do("wait 1");
+    }
+
+    [Fact]
+    public void MenuShowsSavedBestScore()
+    {
+        PlayerPrefs.SetInt("BestScore", 7);
+        Program.Start(folder);
+        Assert.Equal("My Best Score: 7", Text("bestScore"));
+    }
+
+    [Fact]
+    public void FirstRunMakesIdAndAsksNameOnce()
+    {
+        string id = PlayerPrefs.GetString("UserId", "0");
+        Assert.NotEqual("0", id);
+        Assert.True(Find("getName").activeSelf);
+        Do("type Ana", "press submit");
+        Assert.Equal("Ana", PlayerPrefs.GetString("UserName", "0"));
+        Assert.False(Find("getName").activeSelf);
+
+        Program.Start(folder);
+        Assert.False(Find("getName").activeSelf);
+        Assert.Equal(id, PlayerPrefs.GetString("UserId", "0"));
+    }
+
+    [Fact]
+    public void EscClosesTableElseQuits()
+    {
+        Do("press scores");
+        Assert.True(Find("HighScoreTable").activeSelf);
+        Do("esc");
+        Assert.False(Find("HighScoreTable").activeSelf);
+        Assert.False(Engine.quit);
+        Do("esc");
+        Assert.True(Engine.quit);
+
+        Program.Start(folder);
+        Do("press quit");
+        Assert.True(Engine.quit);
+    }
+
+    [Fact]
+    public void ButtonsAndEscChangeScenes()
+    {
+        Do("press play");
+        Assert.Equal("main", Scene());
+        Do("esc");
+        Assert.Equal("menu", Scene());
+
+        Do("press play", "click");
+        GameControl first = GameControl.instance;
+        Die();
+        Do("press restart");
+        Assert.Equal("main", Scene());
+        Assert.True(first == null && GameControl.instance != null && !GameControl.instance.gameStarted);
+        Do("click");
+        Die();
+        Do("press home");
+        Assert.Equal("menu", Scene());
+    }
+
+    [Fact]
+    public void ClicksStartTheGameAndFlap()
+    {
+        Do("press play");
+        Rigidbody2D bird = Find("Bird").GetComponent<Rigidbody2D>();
+        Do("wait 10");
+        Assert.True(Find("beReady").activeSelf);
+        Assert.Equal(0, bird.velocity.y);
+
+        Do("click");
+        Assert.False(Find("beReady").activeSelf);
+        Assert.True(bird.velocity.y > 0);
+        Do("wait 40");
+        Assert.True(bird.velocity.y < 0);
+        float angle = bird.transform.eulerAngles.z;
+
+        Do("click", "wait 5");
+        Assert.True(bird.velocity.y > 0);
+        Assert.NotEqual(angle, bird.transform.eulerAngles.z);
+        Assert.InRange(bird.transform.eulerAngles.z, 0, 60);
+        Assert.Contains("Bird trigger Flap", output.ToString());
+    }
+
+    [Fact]
+    public void ColumnsComeFromThePoolAndMove()
+    {
+        Do("press play", "click", "wait 1");
+        GameObject[] columns = Columns();
+        Assert.Equal(5, columns.Length);
+        GameObject first = Assert.Single(columns, c => c.transform.position.x > 0);
+        Assert.InRange(first.transform.position.x, 4.9f, 5);
+        Assert.InRange(first.transform.position.y, -2.6f, 2);
+        Rigidbody2D body = first.GetComponent<Rigidbody2D>();
+        Assert.Equal(-1.8f, body.velocity.x);
+
+        first.transform.position = new Vector2(5, 2.1f);
+        Do("wait 1");
+        Assert.Equal(-0.9f, body.velocity.y);
+        first.transform.position = new Vector2(5, -2.7f);
+        Do("wait 1");
+        Assert.Equal(0.9f, body.velocity.y);
+
+        // the bird is kept up until the next column comes, 2 to 3 s after the first
+        int frames = 3;
+        while (frames < 200 && !columns.Any(c => c != first && c.transform.position.x > 0))
+            Do(++frames % 35 == 0 ? "click" : "wait 1");
+        Assert.InRange(frames, 120, 181);
+
+        Die();
+        Assert.All(columns, c => Assert.Equal(Vector2.zero, c.GetComponent<Rigidbody2D>().velocity));
+    }
+
+    [Fact]
+    public void GroundScrollsAndJumpsAhead()
+    {
+        Do("press play");
+        GameObject ground = Find("ground");
+        ground.transform.position = new Vector2(-11.99f, -4.5f);
+        Do("click", "wait 1");
+        Assert.Equal(-1.8f, ground.GetComponent<Rigidbody2D>().velocity.x);
+        Assert.InRange(ground.transform.position.x, 11.9f, 12);
+        ground.transform.position = new Vector2(0, -4.5f);
+
+        Die();
+        Assert.Equal(Vector2.zero, ground.GetComponent<Rigidbody2D>().velocity);
+    }
+
+    [Fact]
+    public void FlyingThroughAGapScores()
+    {
+        Do("press play", "click", "wait 1");
+        Vector3 bird = Find("Bird").transform.position;
+        Columns().First(c => c.transform.position.x > 0).transform.position = new Vector2(bird.x + 0.5f, bird.y);
+        Do("wait 10");
+        Assert.Equal("1", Text("ScoreText"));
+        Assert.Contains("gameControl plays point", output.ToString());
+
+        Die();
+        GameControl.instance.BirdScored();
+        Assert.Equal("1", Text("ScoreText"));
+    }
+
+    [Fact]
+    public void HittingTheGroundEndsTheGame()
+    {
+        Do("press play", "click");
+        for (int i = 0; i < 150; i++)
+            GameControl.instance.BirdScored();
+        Die();
+        Rigidbody2D bird = Find("Bird").GetComponent<Rigidbody2D>();
+        Assert.True(bird.isKinematic && bird.velocity.y == 0);
+        Assert.Contains("Bird trigger Die\nBird plays hit\nBird plays die", output.ToString());
+        Assert.Equal(20, Find("GameOverImage").transform.localPosition.y);
+        Assert.Equal(150, PlayerPrefs.GetInt("BestScore", 0));
+
+        // more than 100 behind, the final score counts up by 10, then by 1; the new best follows
+        Do("wait 1");
+        Assert.Equal("10", Text("finalScore"));
+        Do("wait 5");
+        Assert.Equal("51", Text("finalScore"));
+        Do("wait 99");
+        Assert.Equal("150", Text("finalScore"));
+        Assert.False(Find("NewBest").activeSelf);
+        Do("wait 1");
+        Assert.Equal("10", Text("bestScore"));
+        Assert.True(Find("NewBest").activeSelf);
+        Do("wait 200");
+        Assert.Equal("150", Text("bestScore"));
+    }
+
+    [Fact]
+    public void MedalsShowByScore()
+    {
+        string[] medals = { "BronzeMedal", "SilverMedal", "GoldMedal", "PlatinumMedal" };
+        foreach ((int score, string medal) in new[] { (9, null), (10, "BronzeMedal"), (29, "SilverMedal"), (30, "GoldMedal"), (40, "PlatinumMedal") })
+        {
+            Do("press play", "click");
+            for (int i = 0; i < score; i++)
+                GameControl.instance.BirdScored();
+            Die();
+            Assert.Equal(medal, medals.SingleOrDefault(m => Find(m).activeSelf));
+            Do("press home");
+        }
+    }
+
+    [Fact]
+    public void EveryThirdGameOverShowsTheAd()
+    {
+        for (int game = 1; game <= 3; game++)
+        {
+            Do("press play", "click");
+            Die();
+            Assert.Equal(game == 3, output.ToString().Contains("interstitial ad"));
+            Do("press home");
+        }
+    }
+}
