@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -15,6 +17,7 @@ public static class Program
     // the buttons of the active scene, each with what it does when pressed
     private static readonly Dictionary<string, (GameObject button, Action press)> buttons = new Dictionary<string, (GameObject, Action)>();
     private static InputField nameBox;
+    private static string databaseUrl;
     private const float gap = 2.6f;
 
     public static void Main()
@@ -28,9 +31,18 @@ public static class Program
         }
     }
 
-    // registers the scenes, keeps PlayerPrefs in the folder and opens the menu
+    // starts the scores database over a file in the folder, registers the scenes, keeps PlayerPrefs in the folder and opens the menu
     public static void Start(string folder)
     {
+        string data = Path.Combine(folder, "scores.json");
+        if (!File.Exists(data))
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "database.json"), data);
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        new ScoresDatabaseServer(data, port);
+        databaseUrl = "http://127.0.0.1:" + port + "/";
         PlayerPrefs.path = Path.Combine(folder, "playerprefs.json");
         Engine.quit = false;
         SceneManager.AddScene("menu", 0, BuildMenu);
@@ -105,7 +117,7 @@ public static class Program
         Label("tempScoreText", template, 0, 0);
         Label("tempNameText", template, 100, 0);
         Button("close", panel, 0, -250, menu.hideWorldBestScore);
-        menu.HighScoreTable.AddComponent<HighScoreTable>();
+        menu.HighScoreTable.AddComponent<HighScoreTable>().databaseUrl = databaseUrl;
     }
 
     private static void BuildMain()
@@ -114,6 +126,7 @@ public static class Program
         GameObject control = Make("gameControl", null, 0, 0);
         control.AddComponent<AudioSource>().clip = "point";
         GameControl game = control.AddComponent<GameControl>();
+        game.databaseUrl = databaseUrl;
         game.scoreText = Label("ScoreText", null, 0, 200, "0");
         game.ScoreText = game.scoreText.gameObject;
         game.beReady = Label("beReady", null, 0, 50, "Get Ready").gameObject;

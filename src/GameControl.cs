@@ -54,6 +54,9 @@ public class GameControl : MonoBehaviour
     //InterstitialAd object
     private InterstitialAd interstitial;
 
+    //address of the scores database
+    public string databaseUrl = "https://scores-db.example/";
+
     // Use this for initialization
     private void Awake()
     {
@@ -217,7 +220,7 @@ public class GameControl : MonoBehaviour
         //Array count max scores
         int MaxScores = 10;
         
-        FirebaseEditorExtensions.SetEditorDatabaseUrl(FirebaseApp.DefaultInstance, "https://scores-db.example/");
+        FirebaseEditorExtensions.SetEditorDatabaseUrl(FirebaseApp.DefaultInstance, databaseUrl);
         highScoreReference = FirebaseDatabase.DefaultInstance.GetReference("highScore");
 
         highScoreReference.RunTransaction(mutableData =>

@@ -16,6 +16,9 @@ public class HighScoreTable : MonoBehaviour
     private List<Transform> highScoreEntryTransformList;
     private bool dataIsAvailable;
 
+    //address of the scores database
+    public string databaseUrl = "https://scores-db.example/";
+
     void Awake()
     {
         //Referencia a todo la pagina de la tabla
@@ -53,7 +56,7 @@ public class HighScoreTable : MonoBehaviour
         for (int i = 0; i < totalNumber; i++)
         {
             RestClient
-            .Get<HighScoreTable.HighScoreEntry>("https://scores-db.example/highScore/" + (i) + ".json")
+            .Get<HighScoreTable.HighScoreEntry>(databaseUrl + "highScore/" + (i) + ".json")
             .Then(response =>
             {
                 highScoreEntryList.Add(response);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -35,6 +36,12 @@ public class GameTests
         for (int i = 0; i < 1000 && !Find("Restart").activeSelf; i++)
             Do("wait 1");
     }
+
+    private string[] Leaders() =>
+        JsonNode.Parse(File.ReadAllText(Path.Combine(folder, "scores.json")))["highScore"].AsArray().Select(e => e["id"] + " " + e["name"] + " " + e["score"]).ToArray();
+
+    private void SetLeaders(params int[] scores) =>
+        File.WriteAllText(Path.Combine(folder, "scores.json"), "{\"highScore\": [" + string.Join(",", scores.Select(s => $"{{\"id\": \"p{s}\", \"name\": \"n{s}\", \"score\": {s}}}")) + "]}");
 
     [Fact]
     public void MenuShowsSavedBestScore()
@@ -230,5 +237,44 @@ public class GameTests
             Assert.Equal(game == 3, output.ToString().Contains("interstitial ad"));
             Do("press home");
         }
+    }
+
+    [Fact]
+    public void GameOverPutsTheScoreIntoTheTopTen()
+    {
+        Do("type Ana", "press submit", "press play", "click");
+        for (int i = 0; i < 5; i++)
+            GameControl.instance.BirdScored();
+        Die();
+        string[] leaders = Leaders();
+        Assert.Equal(10, leaders.Length);
+        Assert.Contains(PlayerPrefs.GetString("UserId", "0") + " Ana 5", leaders);
+    }
+
+    [Fact]
+    public void TransactionReplacesOwnOrLowestEntryOnlyWhenHigher()
+    {
+        SetLeaders(1, 2, 3, 4, 5, 6, 7, 8, 9, 10);
+        Do("press play");
+        GameControl.instance.AddScoreToLeaders("a", "A", 5);    // a new player above the lowest
+        GameControl.instance.AddScoreToLeaders("a", "A", 8);    // the player's own entry lower
+        GameControl.instance.AddScoreToLeaders("a", "A", 3);    // the player's own entry higher
+        GameControl.instance.AddScoreToLeaders("b", "B", 1);    // a new player below the lowest
+        string[] expected = { "p2 n2 2", "p3 n3 3", "p4 n4 4", "p5 n5 5", "p6 n6 6", "p7 n7 7", "p8 n8 8", "p9 n9 9", "p10 n10 10", "a A 8" };
+        Assert.Equal(expected, Leaders());
+    }
+
+    [Fact]
+    public void ScoresShowsTheTableSorted()
+    {
+        SetLeaders(3, 7, 0, 9, 1, 5, 2, 8, 4, 6);
+        Do("press scores");
+        string[] rows = Engine.objects.Where(o => o.name == "highScoreEntryTemplate(Clone)")
+            .Select(o => string.Join(" ", new[] { "tempPosText", "tempScoreText", "tempNameText" }.Select(t => o.transform.Find(t).GetComponent<Text>().text)))
+            .ToArray();
+        string[] expected = { "1ST 9 n9", "2ND 8 n8", "3RD 7 n7", "4TH 6 n6", "5TH 5 n5", "6TH 4 n4", "7TH 3 n3", "8TH 2 n2", "9TH 1 n1", "10TH 0 n0" };
+        Assert.Equal(expected, rows);
+        Do("press close");
+        Assert.False(Find("HighScoreTable").activeSelf);
     }
 }
