@@ -70,18 +70,17 @@ namespace UnityEngine
         }
 
         // clones a GameObject with its children and components; given a component, returns the same component of the clone
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            T clone = Instantiate(original, (Transform)null);
-            Engine.GameObjectOf(clone).transform.position = position;
-            return clone;
-        }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Instantiate(original, null, position);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, null);
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
+        // the clone is placed before its Awake
+        private static T Instantiate<T>(T original, Transform parent, Vector3? position) where T : Object
         {
             GameObject source = Engine.GameObjectOf(original);
             GameObject clone = Clone(source, parent);
             clone.name = source.name + "(Clone)";
+            if (position.HasValue)
+                clone.transform.position = position.Value;
             Engine.Wake(clone);
             return original is Component c ? (T)(Object)clone.components[source.components.IndexOf(c)] : (T)(Object)clone;
         }
