@@ -35,8 +35,6 @@ public static class Program
     public static void Start(string folder)
     {
         string data = Path.Combine(folder, "scores.json");
-        if (!File.Exists(data))
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "database.json"), data);
         TcpListener free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();
         int port = ((IPEndPoint)free.LocalEndpoint).Port;

@@ -234,8 +234,9 @@ public class GameControl : MonoBehaviour
             if (leaders == null)
             {
                 leaders = new List<object>();
+                scoreChanged = true;
             }
-            else if (mutableData.ChildrenCount >= MaxScores)
+            else
             {
                 
                 long minScore = int.MaxValue;
@@ -270,7 +271,12 @@ public class GameControl : MonoBehaviour
 
                 if (!noScoreChanged)
                 {
-                    if (minScore >= score)
+                    //while the Top is not full the new score just joins it
+                    if (mutableData.ChildrenCount < MaxScores)
+                    {
+                        scoreChanged = true;
+                    }
+                    else if (minScore >= score)
                     {
                         return TransactionResult.Abort();
                     }

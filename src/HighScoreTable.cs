@@ -59,7 +59,13 @@ public class HighScoreTable : MonoBehaviour
             .Get<HighScoreTable.HighScoreEntry>(databaseUrl + "highScore/" + (i) + ".json")
             .Then(response =>
             {
-                highScoreEntryList.Add(response);
+                //an empty slot comes back as null
+                if (response != null)
+                    highScoreEntryList.Add(response);
+            })
+            .Finally(() =>
+            {
+                //a failed request counts too, so the table still shows
                 counter++;
                 if (counter == totalNumber)
                 {

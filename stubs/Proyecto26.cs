@@ -30,10 +30,17 @@ namespace Proyecto26
         internal bool done;
 
         // the action is not called when the request failed
-        public void Then(Action<T> action)
+        public Promise<T> Then(Action<T> action)
         {
             if (done)
                 action(value);
+            return this;
+        }
+
+        // called whether the request succeeded or failed
+        public void Finally(Action action)
+        {
+            action();
         }
     }
 }

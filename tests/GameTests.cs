@@ -40,6 +40,11 @@ public class GameTests
     private string[] Leaders() =>
         JsonNode.Parse(File.ReadAllText(Path.Combine(folder, "scores.json")))["highScore"].AsArray().Select(e => e["id"] + " " + e["name"] + " " + e["score"]).ToArray();
 
+    private static string[] Rows() =>
+        Engine.objects.Where(o => o.name == "highScoreEntryTemplate(Clone)")
+            .Select(o => string.Join(" ", new[] { "tempPosText", "tempScoreText", "tempNameText" }.Select(t => o.transform.Find(t).GetComponent<Text>().text)))
+            .ToArray();
+
     private void SetLeaders(params int[] scores) =>
         File.WriteAllText(Path.Combine(folder, "scores.json"), "{\"highScore\": [" + string.Join(",", scores.Select(s => $"{{\"id\": \"p{s}\", \"name\": \"n{s}\", \"score\": {s}}}")) + "]}");
 
@@ -246,9 +251,7 @@ public class GameTests
         for (int i = 0; i < 5; i++)
             GameControl.instance.BirdScored();
         Die();
-        string[] leaders = Leaders();
-        Assert.Equal(10, leaders.Length);
-        Assert.Contains(PlayerPrefs.GetString("UserId", "0") + " Ana 5", leaders);
+        Assert.Equal(PlayerPrefs.GetString("UserId", "0") + " Ana 5", Assert.Single(Leaders()));
     }
 
     [Fact]
@@ -262,6 +265,13 @@ public class GameTests
         GameControl.instance.AddScoreToLeaders("b", "B", 1);    // a new player below the lowest
         string[] expected = { "p2 n2 2", "p3 n3 3", "p4 n4 4", "p5 n5 5", "p6 n6 6", "p7 n7 7", "p8 n8 8", "p9 n9 9", "p10 n10 10", "a A 8" };
         Assert.Equal(expected, Leaders());
+
+        // a Top that is not full takes any new player, and the player's own entry only when higher
+        SetLeaders(4, 6);
+        GameControl.instance.AddScoreToLeaders("a", "A", 0);
+        GameControl.instance.AddScoreToLeaders("a", "A", 0);
+        GameControl.instance.AddScoreToLeaders("p4", "n4", 5);
+        Assert.Equal(new[] { "p6 n6 6", "a A 0", "p4 n4 5" }, Leaders());
     }
 
     [Fact]
@@ -269,12 +279,15 @@ public class GameTests
     {
         SetLeaders(3, 7, 0, 9, 1, 5, 2, 8, 4, 6);
         Do("press scores");
-        string[] rows = Engine.objects.Where(o => o.name == "highScoreEntryTemplate(Clone)")
-            .Select(o => string.Join(" ", new[] { "tempPosText", "tempScoreText", "tempNameText" }.Select(t => o.transform.Find(t).GetComponent<Text>().text)))
-            .ToArray();
         string[] expected = { "1ST 9 n9", "2ND 8 n8", "3RD 7 n7", "4TH 6 n6", "5TH 5 n5", "6TH 4 n4", "7TH 3 n3", "8TH 2 n2", "9TH 1 n1", "10TH 0 n0" };
-        Assert.Equal(expected, rows);
+        Assert.Equal(expected, Rows());
         Do("press close");
         Assert.False(Find("HighScoreTable").activeSelf);
+
+        // fewer than ten stored: the empty slots are left out
+        SetLeaders(3, 5);
+        Program.Start(folder);
+        Do("press scores");
+        Assert.Equal(new[] { "1ST 5 n5", "2ND 3 n3" }, Rows());
     }
 }
