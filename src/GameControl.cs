@@ -326,4 +326,10 @@ public class GameControl : MonoBehaviour
         // Load the interstitial with the request.
         this.interstitial.LoadAd(request);
     }
+
+    private void OnDestroy()
+    {
+        //each scene load requests a new ad, so this one is released with the scene
+        this.interstitial.Destroy();
+    }
 }

@@ -33,5 +33,10 @@ namespace GoogleMobileAds.Api
             Console.WriteLine("interstitial ad " + adUnitId + " shown");
             loaded = false;
         }
+
+        public void Destroy()
+        {
+            loaded = false;
+        }
     }
 }

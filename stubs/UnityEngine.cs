@@ -64,6 +64,7 @@ namespace UnityEngine
             obj.destroyed = true;
             if (obj is GameObject go)
             {
+                go.components.OfType<MonoBehaviour>().Where(b => b.awoken && !b.destroyed).ToList().ForEach(b => b.Send("OnDestroy"));
                 go.components.ForEach(c => c.destroyed = true);
                 go.transform.children.ForEach(child => Destroy(child.gameObject));
             }
