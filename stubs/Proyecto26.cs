@@ -9,13 +9,14 @@ namespace Proyecto26
     public static class RestClient
     {
         private static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
+        private static readonly JsonSerializerOptions fields = new JsonSerializerOptions { IncludeFields = true };
 
         public static Promise<T> Get<T>(string url)
         {
             try
             {
                 string body = http.GetStringAsync(url).GetAwaiter().GetResult();
-                return new Promise<T> { value = JsonSerializer.Deserialize<T>(body, new JsonSerializerOptions { IncludeFields = true }), done = true };
+                return new Promise<T> { value = JsonSerializer.Deserialize<T>(body, fields), done = true };
             }
             catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is JsonException)
             {

@@ -59,12 +59,15 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) => !(a == b);
 
+        // once: a scene load also reaches the children that their parent destroyed
         public static void Destroy(Object obj)
         {
+            if (obj.destroyed)
+                return;
             obj.destroyed = true;
             if (obj is GameObject go)
             {
-                go.components.OfType<MonoBehaviour>().Where(b => b.awoken && !b.destroyed).ToList().ForEach(b => b.Send("OnDestroy"));
+                go.components.OfType<MonoBehaviour>().Where(b => b.awoken).ToList().ForEach(b => b.Send("OnDestroy"));
                 go.components.ForEach(c => c.destroyed = true);
                 go.transform.children.ForEach(child => Destroy(child.gameObject));
             }
