@@ -32,7 +32,7 @@ public class columnPool : MonoBehaviour
 
             //Creacion de los objetos column en la posicion de descarte...
             //En este caso no interesa localizarlos aún en la pantalla de visualización...
-            columns[i] = (GameObject)Instantiate(columnPrefab, objectPoolPosition, Quaternion.identity);
+            columns[i] = Instantiate(columnPrefab, objectPoolPosition, Quaternion.identity);
         }
     }
 
