@@ -47,7 +47,7 @@ public class HighScoreTable : MonoBehaviour
     private void getHighScoreData()
     {
         //inicializa una lista
-        highScoreEntryList = new List<HighScoreTable.HighScoreEntry>();
+        highScoreEntryList = new List<HighScoreEntry>();
         int totalNumber = 10;
         dataIsAvailable = false;
         int counter = 0;
@@ -56,7 +56,7 @@ public class HighScoreTable : MonoBehaviour
         for (int i = 0; i < totalNumber; i++)
         {
             RestClient
-            .Get<HighScoreTable.HighScoreEntry>(databaseUrl + "highScore/" + (i) + ".json")
+            .Get<HighScoreEntry>(databaseUrl + "highScore/" + (i) + ".json")
             .Then(response =>
             {
                 //an empty slot comes back as null
